@@ -1,0 +1,552 @@
+namespace KNmPrecrBD
+{
+    using System;
+    using System.Runtime.InteropServices;
+    using System.ServiceModel;
+    using KactusDiscovery;
+
+    [ClassInterface(ClassInterfaceType.AutoDual), ComVisible(true), ProgId("KNmPrecrBD.KNmPrecr"), Guid("C7696D35-8644-4408-A06F-124788773876")]
+    public class KNmPrecr : IKNmPrecr, Midas.IAppServer, IDisposable
+    {
+        private ServiceReference.IKNmPrecrWCF com;
+        private object g_data_in;
+        private object g_data_out;
+        private string g_Txterror;
+        private string g_valueA;
+        private string g_valueB;
+        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            object obj2;
+            try
+            {
+                object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                // A null result is returned as DBNull.Value, which COM clients receive as a null
+                // variant instead of an empty one.
+                if (obj3 == null)
+                {
+                    return DBNull.Value;
+                }
+                return obj3;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                // After a CommunicationException the channel is rebuilt and the login replayed,
+                // then the call is retried once. A second failure inside this catch is not wrapped
+                // and reaches the COM client as a raw .NET exception.
+                this.InicializaServer();
+                obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (obj2 == null)
+                {
+                    return DBNull.Value;
+                }
+                return obj2;
+            }
+            catch (TimeoutException)
+            {
+                this.InicializaServer();
+                object obj4 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (obj4 == null)
+                {
+                    return DBNull.Value;
+                }
+                return obj4;
+            }
+            catch (Exception exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + exception2.Message);
+            }
+        }
+
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] objArray;
+            // A DBNull input is replaced by a one-element array holding an empty string, because
+            // the service contract takes object[]. Any other non-array value fails the cast and is
+            // reported through the general catch.
+            if (Data is DBNull)
+            {
+                objArray = new object[] { "" };
+            }
+            else
+            {
+                objArray = (object[]) Data;
+            }
+            try
+            {
+                return this.com.AS_DataRequest(ProviderName, objArray);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_DataRequest(ProviderName, objArray);
+            }
+            catch (TimeoutException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                this.com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + exception4.Message);
+            }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (TimeoutException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return this.com.AS_GetProviderNames();
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_GetProviderNames();
+            }
+            catch (TimeoutException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+            if (CommandText == null)
+            {
+                CommandText = "";
+            }
+            // The DBNull check must come first: after it, a DBNull Params becomes "", which is
+            // then wrapped below as a one-element array { "" }.
+            if (Params is DBNull)
+            {
+                Params = "";
+            }
+            // An object[] is passed through as is; any other single value becomes a one-element
+            // array. Example: Params = 5 is sent as { 5 }.
+            object[] objArray = null;
+            if ((Params is object[]) && !(Params is DBNull))
+            {
+                objArray = (object[]) Params;
+            }
+            else
+            {
+                objArray = new object[] { Params };
+            }
+            object obj3 = null;
+            object obj4 = null;
+            try
+            {
+                obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                // Params is reset to "" on return, so the server's changes to the parameter array
+                // are never copied back to the caller.
+                Params = "";
+                return obj3;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                Params = "";
+                return obj4;
+            }
+            catch (TimeoutException)
+            {
+                this.InicializaServer();
+                object obj5 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                Params = "";
+                return obj5;
+            }
+            catch (Exception exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + exception2.Message);
+            }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (TimeoutException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (Exception exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + exception3.Message);
+            }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try
+            {
+                this.com.ActualizarSalidas(pStCodProg);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                // The cast sits inside the try, so a non-array input is reported through the
+                // general catch as an InvalidCastException.
+                object[] objArray = (object[]) pDataIN;
+                this.com.AsignaEmpresa(objArray);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                object[] objArray2 = (object[]) pArrPrograma;
+                object[] objArray = null;
+                this.com.BuscarPathProgramaArreglo(objArray2, pStParams, pStTipUsua, pStCodUsua, out objArray);
+                pDataOUT = objArray;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                return this.com.BuscarFechaServidor();
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            int num;
+            object[] objArray;
+            try
+            {
+                objArray = (object[]) pDataIN;
+                object[] objArray2 = null;
+                num = this.com.EjecutarSQL(objArray, out objArray2, out pStError);
+                pDataOUT = objArray2;
+                return num;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException)
+            {
+                this.InicializaServer();
+                objArray = (object[]) pDataIN;
+                object[] objArray3 = null;
+                num = this.com.EjecutarSQL(objArray, out objArray3, out pStError);
+                pDataOUT = objArray3;
+                return num;
+            }
+            catch (TimeoutException)
+            {
+                this.InicializaServer();
+                object[] objArray4 = (object[]) pDataIN;
+                object[] objArray5 = null;
+                int num2 = this.com.EjecutarSQL(objArray4, out objArray5, out pStError);
+                pDataOUT = objArray5;
+                return num2;
+            }
+            catch (Exception exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + exception2.Message);
+            }
+        }
+
+        /// <summary>
+        /// A DBNull input is handled the same way as in AS_DataRequest, but this method never
+        /// reconnects.
+        /// </summary>
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] objArray;
+            if (pDataIN is DBNull)
+            {
+                objArray = new object[] { "" };
+            }
+            else
+            {
+                objArray = (object[]) pDataIN;
+            }
+            try
+            {
+                object[] objArray2 = null;
+                int num = this.com.Generic(objArray, out objArray2);
+                pDataOUT = objArray2;
+                return num;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + this.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + exception4.Message);
+            }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                object[] objArray = (object[]) pDataIN;
+                return this.com.GenerarRMT(objArray);
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+            }
+            catch (TimeoutException exception3)
+            {
+                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+            }
+        }
+
+        private void InicializaServer()
+        {
+            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            // InicializaServer rebuilds the channel from the stored Set_Appserver arguments and
+            // replays the stored login data, so it only works after both Set_Appserver and
+            // ProgramLogin have run once. A result of 1 from ProgramLogin is taken as a failed
+            // login and becomes a COMException carrying the service's error text.
+            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
+            {
+                throw new COMException(this.g_Txterror);
+            }
+        }
+
+        private void OnChannelFaulted(object sender, EventArgs e)
+        {
+        }
+
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                // The raw login data is stored before the call so InicializaServer can replay it;
+                // it is stored even when the login then fails.
+                this.g_data_in = p_data_in;
+                object[] objArray2 = (object[]) p_data_in;
+                object[] pDataOUT = null;
+                int num = this.com.ProgramLogin(objArray2, out pDataOUT, out p_txtError);
+                p_data_out = pDataOUT;
+                return num;
+            }
+            catch (FaultException exception)
+            {
+                throw new COMException(exception.Message);
+            }
+            catch (CommunicationException exception2)
+            {
+                // A lost connection or timeout during login does not throw here; it returns 0 with
+                // the exception text in p_txtError. InicializaServer only throws on 1, so a
+                // reconnect whose login hits the network again carries on to the retried call.
+                p_data_out = 0;
+                p_txtError = exception2.Message;
+                return 0;
+            }
+            catch (TimeoutException exception3)
+            {
+                p_data_out = 0;
+                p_txtError = exception3.Message;
+                return 0;
+            }
+            catch (Exception exception4)
+            {
+                throw new COMException(exception4.Message);
+            }
+        }
+
+        /// <summary>
+        /// A faulted channel must be aborted, because Close on a faulted channel throws.
+        /// Set_Appserver does not close the channel it replaces; only the current one is released
+        /// here.
+        /// </summary>
+        public void Dispose()
+        {
+            if (this.com != null)
+            {
+                if (((IClientChannel) this.com).State == CommunicationState.Faulted)
+                {
+                    ((IClientChannel) this.com).Abort();
+                }
+                else
+                {
+                    ((IClientChannel) this.com).Close();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The two values are kept so InicializaServer can rebuild the channel later. Each call
+        /// opens a new channel and drops the old one without closing it.
+        /// </summary>
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            this.g_valueA = valueA;
+            this.g_valueB = valueB;
+            this.com = new ServiceWrapper<ServiceReference.IKNmPrecrWCF>(valueA, valueB).Channel;
+        }
+    }
+}
