@@ -34,8 +34,7 @@ namespace AppServer
                     db.Open();
                     using (Stream stream = typeof(KNmPrecrService).Assembly.GetManifestResourceStream("datos.sql"))
                     {
-                        int changed;
-                        Run(new StreamReader(stream).ReadToEnd(), null, out changed);
+                        Run(new StreamReader(stream).ReadToEnd(), null);
                     }
                 }
             }
@@ -81,8 +80,7 @@ namespace AppServer
         public void ActualizarSalidas(string pStCodProg)
         {
             this.Check();
-            int changed;
-            Run("INSERT INTO salidas VALUES (@p1, @p2, @p3)", new object[] { this.usuario, this.empresa, pStCodProg }, out changed);
+            Run("INSERT INTO salidas VALUES (@p1, @p2, @p3)", new object[] { this.usuario, this.empresa, pStCodProg });
         }
 
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
@@ -90,8 +88,7 @@ namespace AppServer
             this.Check();
             pDataOUT = pArrPrograma.Select(codigo =>
             {
-                int changed;
-                List<string[]> rows = Run("SELECT ruta FROM programas WHERE codigo = @p1", new object[] { codigo }, out changed);
+                List<string[]> rows = Run("SELECT ruta FROM programas WHERE codigo = @p1", new object[] { codigo });
                 return rows.Count < 2 ? "" : rows[1][0] + (string.IsNullOrEmpty(pStParams) ? "" : " " + pStParams);
             }).ToArray<object>();
         }
@@ -99,8 +96,7 @@ namespace AppServer
         public int GenerarRMT(object[] pDataIN)
         {
             this.Check();
-            int changed;
-            Run("INSERT INTO rmt VALUES (@p1, @p2)", new object[] { this.empresa, string.Join("|", pDataIN) }, out changed);
+            Run("INSERT INTO rmt VALUES (@p1, @p2)", new object[] { this.empresa, string.Join("|", pDataIN) });
             return pDataIN.Length;
         }
 
@@ -145,9 +141,8 @@ namespace AppServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             this.Check();
-            int changed;
             string all = "SELECT * FROM " + Provider(ProviderName);
-            List<string[]> rows = Run(CommandText == "" ? all : CommandText, Params, out changed);
+            List<string[]> rows = Run(CommandText == "" ? all : CommandText, Params);
             if (Count > 0 && rows.Count > Count + 1)
             {
                 rows.RemoveRange(Count + 1, rows.Count - Count - 1);
@@ -159,20 +154,18 @@ namespace AppServer
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
             this.Check();
-            int changed;
-            return Packet(Run("SELECT * FROM " + Provider(ProviderName) + " WHERE " + Columns(ProviderName)[0] + " = @p1", new object[] { Row }, out changed));
+            return Packet(Run("SELECT * FROM " + Provider(ProviderName) + " WHERE " + Columns(ProviderName)[0] + " = @p1", new object[] { Row }));
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
             this.Check();
-            int changed;
             string sql = "SELECT COUNT(*) FROM " + Provider(ProviderName);
             if (Convert.ToString(Data[0]) != "")
             {
                 sql += " WHERE " + Columns(ProviderName)[0] + " = @p1";
             }
-            return int.Parse(Run(sql, Data, out changed)[1][0]);
+            return int.Parse(Run(sql, Data)[1][0]);
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -195,8 +188,7 @@ namespace AppServer
                 }
                 try
                 {
-                    int changed;
-                    Run(sql, line.Split('|'), out changed);
+                    Run(sql, line.Split('|'));
                 }
                 catch (SqliteException exception)
                 {
@@ -214,6 +206,12 @@ namespace AppServer
             int changed;
             Run(CommandText, new object[] { Params }, out changed);
             Params = changed;
+        }
+
+        private static List<string[]> Run(string sql, object[] values)
+        {
+            int changed;
+            return Run(sql, values, out changed);
         }
 
         /// <summary>
@@ -252,8 +250,7 @@ namespace AppServer
 
         private static List<string> Tables()
         {
-            int changed;
-            return Run("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name", null, out changed).Skip(1).Select(row => row[0]).ToList();
+            return Run("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name", null).Skip(1).Select(row => row[0]).ToList();
         }
 
         private static string Provider(string name)
@@ -267,8 +264,7 @@ namespace AppServer
 
         private static string[] Columns(string provider)
         {
-            int changed;
-            return Run("SELECT * FROM " + Provider(provider) + " LIMIT 0", null, out changed)[0];
+            return Run("SELECT * FROM " + Provider(provider) + " LIMIT 0", null)[0];
         }
 
         private void Check()
