@@ -499,18 +499,18 @@ namespace KNmPrecrBD
             }
             catch (CommunicationException exception2)
             {
-                // A lost connection or timeout during login does not throw here; it returns 0 with
-                // the exception text in p_txtError. InicializaServer only throws on 1, so a
-                // reconnect whose login hits the network again carries on to the retried call.
+                // A lost connection or timeout during login does not throw here; it returns 1, a
+                // failed login, with the exception text in p_txtError, so InicializaServer throws it
+                // instead of going on to the retried call.
                 p_data_out = 0;
                 p_txtError = exception2.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException exception3)
             {
                 p_data_out = 0;
                 p_txtError = exception3.Message;
-                return 0;
+                return 1;
             }
             catch (Exception exception4)
             {
@@ -520,8 +520,7 @@ namespace KNmPrecrBD
 
         /// <summary>
         /// A faulted channel must be aborted, because Close on a faulted channel throws.
-        /// Set_Appserver does not close the channel it replaces; only the current one is released
-        /// here.
+        /// Set_Appserver aborts the channel it replaces; only the current one is released here.
         /// </summary>
         public void Dispose()
         {
@@ -540,10 +539,14 @@ namespace KNmPrecrBD
 
         /// <summary>
         /// The two values are kept so InicializaServer can rebuild the channel later. Each call
-        /// opens a new channel and drops the old one without closing it.
+        /// aborts the old channel, which may be faulted, and opens a new one.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
+            if (this.com != null)
+            {
+                ((IClientChannel) this.com).Abort();
+            }
             this.g_valueA = valueA;
             this.g_valueB = valueB;
             this.com = new ServiceWrapper<ServiceReference.IKNmPrecrWCF>(valueA, valueB).Channel;
