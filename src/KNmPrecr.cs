@@ -57,9 +57,9 @@ namespace KNmPrecrBD
                 }
                 return obj4;
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                throw new COMException(exception2.GetType().FullName + exception2.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -90,13 +90,13 @@ namespace KNmPrecrBD
                 this.InicializaServer();
                 return this.com.AS_DataRequest(ProviderName, objArray);
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -110,17 +110,17 @@ namespace KNmPrecrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.Message);
+                throw new COMException(exception.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + exception4.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -139,13 +139,13 @@ namespace KNmPrecrBD
                 this.InicializaServer();
                 return this.com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -164,13 +164,13 @@ namespace KNmPrecrBD
                 this.InicializaServer();
                 return this.com.AS_GetProviderNames();
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -225,9 +225,9 @@ namespace KNmPrecrBD
                 Params = "";
                 return obj5;
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                throw new COMException(exception2.GetType().FullName + exception2.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -246,13 +246,13 @@ namespace KNmPrecrBD
                 this.InicializaServer();
                 return this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (TimeoutException exception2)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                throw new COMException(exception3.GetType().FullName + exception3.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -266,17 +266,17 @@ namespace KNmPrecrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -293,17 +293,17 @@ namespace KNmPrecrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -320,17 +320,17 @@ namespace KNmPrecrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -344,17 +344,17 @@ namespace KNmPrecrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -392,9 +392,9 @@ namespace KNmPrecrBD
                 pDataOUT = objArray5;
                 return num2;
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + exception2.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -424,17 +424,17 @@ namespace KNmPrecrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + this.Message);
+                throw new COMException(exception.GetType().FullName + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + exception4.Message);
+                throw new COMException(exception.GetType().FullName + exception.Message);
             }
         }
 
@@ -449,17 +449,17 @@ namespace KNmPrecrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
-                throw new COMException(exception2.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
-                throw new COMException(exception3.GetType().FullName + "  " + this.Message);
+                throw new COMException(exception.GetType().FullName + "  " + this.Message);
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.GetType().FullName + "  " + exception4.Message);
+                throw new COMException(exception.GetType().FullName + "  " + exception.Message);
             }
         }
 
@@ -497,24 +497,24 @@ namespace KNmPrecrBD
             {
                 throw new COMException(exception.Message);
             }
-            catch (CommunicationException exception2)
+            catch (CommunicationException exception)
             {
                 // A lost connection or timeout during login does not throw here; it returns 1, a
                 // failed login, with the exception text in p_txtError, so InicializaServer throws it
                 // instead of going on to the retried call.
                 p_data_out = 0;
-                p_txtError = exception2.Message;
+                p_txtError = exception.Message;
                 return 1;
             }
-            catch (TimeoutException exception3)
+            catch (TimeoutException exception)
             {
                 p_data_out = 0;
-                p_txtError = exception3.Message;
+                p_txtError = exception.Message;
                 return 1;
             }
-            catch (Exception exception4)
+            catch (Exception exception)
             {
-                throw new COMException(exception4.Message);
+                throw new COMException(exception.Message);
             }
         }
 
