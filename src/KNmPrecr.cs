@@ -18,17 +18,16 @@ namespace KNmPrecrBD
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object obj2;
             try
             {
-                object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull.Value, which COM clients receive as a null
                 // variant instead of an empty one.
-                if (obj3 == null)
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj3;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -40,22 +39,22 @@ namespace KNmPrecrBD
                 // then the call is retried once. A second failure inside this catch is not wrapped
                 // and reaches the COM client as a raw .NET exception.
                 this.InicializaServer();
-                obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj2 == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj2;
+                return result;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                object obj4 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj4 == null)
+                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
-                return obj4;
+                return result;
             }
             catch (Exception exception)
             {
@@ -188,8 +187,8 @@ namespace KNmPrecrBD
             }
             // An object[] is passed through as is; any other single value becomes a one-element
             // array. Example: Params = 5 is sent as { 5 }.
-            object[] objArray = null;
-            if ((Params is object[]) && !(Params is DBNull))
+            object[] objArray;
+            if (Params is object[])
             {
                 objArray = (object[]) Params;
             }
@@ -197,15 +196,13 @@ namespace KNmPrecrBD
             {
                 objArray = new object[] { Params };
             }
-            object obj3 = null;
-            object obj4 = null;
             try
             {
-                obj3 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
                 // Params is reset to "" on return, so the server's changes to the parameter array
                 // are never copied back to the caller.
                 Params = "";
-                return obj3;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -214,16 +211,16 @@ namespace KNmPrecrBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                obj4 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
                 Params = "";
-                return obj4;
+                return result;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                object obj5 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
                 Params = "";
-                return obj5;
+                return result;
             }
             catch (Exception exception)
             {
@@ -286,8 +283,7 @@ namespace KNmPrecrBD
             {
                 // The cast sits inside the try, so a non-array input is reported through the
                 // general catch as an InvalidCastException.
-                object[] objArray = (object[]) pDataIN;
-                this.com.AsignaEmpresa(objArray);
+                this.com.AsignaEmpresa((object[]) pDataIN);
             }
             catch (FaultException exception)
             {
@@ -311,10 +307,9 @@ namespace KNmPrecrBD
         {
             try
             {
-                object[] objArray2 = (object[]) pArrPrograma;
-                object[] objArray = null;
-                this.com.BuscarPathProgramaArreglo(objArray2, pStParams, pStTipUsua, pStCodUsua, out objArray);
-                pDataOUT = objArray;
+                object[] dataOut;
+                this.com.BuscarPathProgramaArreglo((object[]) pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataOut);
+                pDataOUT = dataOut;
             }
             catch (FaultException exception)
             {
@@ -360,15 +355,12 @@ namespace KNmPrecrBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            int num;
-            object[] objArray;
             try
             {
-                objArray = (object[]) pDataIN;
-                object[] objArray2 = null;
-                num = this.com.EjecutarSQL(objArray, out objArray2, out pStError);
-                pDataOUT = objArray2;
-                return num;
+                object[] dataOut;
+                int result = this.com.EjecutarSQL((object[]) pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -377,20 +369,18 @@ namespace KNmPrecrBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                objArray = (object[]) pDataIN;
-                object[] objArray3 = null;
-                num = this.com.EjecutarSQL(objArray, out objArray3, out pStError);
-                pDataOUT = objArray3;
-                return num;
+                object[] dataOut;
+                int result = this.com.EjecutarSQL((object[]) pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                object[] objArray4 = (object[]) pDataIN;
-                object[] objArray5 = null;
-                int num2 = this.com.EjecutarSQL(objArray4, out objArray5, out pStError);
-                pDataOUT = objArray5;
-                return num2;
+                object[] dataOut;
+                int result = this.com.EjecutarSQL((object[]) pDataIN, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (Exception exception)
             {
@@ -415,10 +405,10 @@ namespace KNmPrecrBD
             }
             try
             {
-                object[] objArray2 = null;
-                int num = this.com.Generic(objArray, out objArray2);
-                pDataOUT = objArray2;
-                return num;
+                object[] dataOut;
+                int result = this.com.Generic(objArray, out dataOut);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (FaultException exception)
             {
@@ -442,8 +432,7 @@ namespace KNmPrecrBD
         {
             try
             {
-                object[] objArray = (object[]) pDataIN;
-                return this.com.GenerarRMT(objArray);
+                return this.com.GenerarRMT((object[]) pDataIN);
             }
             catch (FaultException exception)
             {
@@ -487,11 +476,10 @@ namespace KNmPrecrBD
                 // The raw login data is stored before the call so InicializaServer can replay it;
                 // it is stored even when the login then fails.
                 this.g_data_in = p_data_in;
-                object[] objArray2 = (object[]) p_data_in;
-                object[] pDataOUT = null;
-                int num = this.com.ProgramLogin(objArray2, out pDataOUT, out p_txtError);
-                p_data_out = pDataOUT;
-                return num;
+                object[] dataOut;
+                int result = this.com.ProgramLogin((object[]) p_data_in, out dataOut, out p_txtError);
+                p_data_out = dataOut;
+                return result;
             }
             catch (FaultException exception)
             {
