@@ -12,8 +12,8 @@ namespace KNmPrecrBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -454,7 +454,7 @@ namespace KNmPrecrBD
 
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_host, this.g_port);
             // InicializaServer rebuilds the channel from the stored Set_Appserver arguments and
             // replays the stored login data, so it only works after both Set_Appserver and
             // ProgramLogin have run once. A result of 1 from ProgramLogin is taken as a failed
@@ -526,8 +526,9 @@ namespace KNmPrecrBD
         }
 
         /// <summary>
-        /// The two values are kept so InicializaServer can rebuild the channel later. Each call
-        /// aborts the old channel, which may be faulted, and opens a new one.
+        /// valueA is the server's host name and valueB its TCP port. Both are kept so
+        /// InicializaServer can rebuild the channel later. Each call aborts the old channel,
+        /// which may be faulted, and opens a new one.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -535,8 +536,8 @@ namespace KNmPrecrBD
             {
                 ((IClientChannel) this.com).Abort();
             }
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_host = valueA;
+            this.g_port = valueB;
             this.com = new ServiceWrapper<ServiceReference.IKNmPrecrWCF>(valueA, valueB).Channel;
         }
     }
